@@ -9,7 +9,9 @@ namespace MonoMainPlugin {
 		TOOLBAR_LEFT = 1,
 		TOOLBAR_RIGHT = 2,
 		TOOLBAR_BOTTOM = 3,
-		TOOLBAR_TOP = 4
+		TOOLBAR_TOP = 4,
+		TOOLBAR_3P_DEFAULT = 5,
+		TOOLBAR_GESTURE = 6
 	}
 	
 	public class CommandToybox {
