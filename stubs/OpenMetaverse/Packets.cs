@@ -39,8 +39,9 @@ namespace OpenMetaverse.Packets {
 			if( number.Length < 4 || number[0] != 0xFF || number[1] != 0xFF ) {
 				throw new InvalidDataException("Not a low-frequency message");
 			}
+			int message = number[2] << 8 | number[3];
 			Packet packet;
-			switch( number[2] << 8 | number[3] ) {
+			switch( message ) {
 				case 80:
 					packet = new ChatFromViewerPacket();
 					break;
@@ -48,7 +49,7 @@ namespace OpenMetaverse.Packets {
 					packet = new ChatFromSimulatorPacket();
 					break;
 				default:
-					throw new InvalidDataException("Unknown message number " + (number[2] << 8 | number[3]));
+					throw new InvalidDataException("Unknown message number " + message);
 			}
 			packet.ReadFields(reader);
 			return packet;

@@ -246,16 +246,17 @@ static std::string attribute(const std::string& tag, const std::string& key) {
 // Shows the floater and registers each control of its file that has an id.
 static void show_floater(MonoString* name) {
 	std::string floater = text(name);
-	std::ifstream in(gPluginsDir + "/" + gFloaters[floater].mFile);
+	Floater& f = gFloaters[floater];
+	std::ifstream in(gPluginsDir + "/" + f.mFile);
 	if( !in ) {
-		show("floater " + floater + ": cannot open " + gFloaters[floater].mFile);
+		show("floater " + floater + ": cannot open " + f.mFile);
 		return;
 	}
 	std::stringstream xml;
 	xml << in.rdbuf();
 	std::string all = xml.str();
 	std::replace_if(all.begin(), all.end(), ::isspace, ' ');
-	gFloaters[floater].mShown = true;
+	f.mShown = true;
 	show("floater " + floater + " shown");
 	for( size_t at = all.find('<'); at != std::string::npos; at = all.find('<', at + 1) ) {
 		std::string tag = all.substr(at + 1, all.find('>', at) - at - 1);
