@@ -37,19 +37,28 @@ cp build/plugins/* "$PLUGINS"
 echo junk > "$PLUGINS/Junk.dll"
 check "loading and listing" "plugins" \
 	"Failed to load plugin from:$PLUGINS/Junk.dll" "plugins: TestPlugin,"
-rm -rf "$PLUGINS"
-unset PLUGINS
+# A second plugin, its class below an abstract base that the loader must skip
+rm "$PLUGINS"/*.dll
+printf '%s\n' 'public abstract class SecondBase : MonoMainPlugin.IMonoPlugin {' \
+	'public abstract void Init(); public string GetName() { return "Second"; } public void Run() {} }' \
+	'public class Second : SecondBase { public override void Init() {} }' > "$PLUGINS/Second.cs"
+mcs -target:library -r:build/MonoMainPlugin.dll -out:"$PLUGINS/Second.dll" "$PLUGINS/Second.cs" >/dev/null
+check "loading a plugin below an abstract base" "plugins" "plugins: Second,"
 
+# TestPlugin beside Second: subscribers hear of each control once
+cp build/plugins/* "$PLUGINS"
 check "run toggles the floater" "$SHOWN
 run TestPlugin
 run TestPlugin
 run NoSuchPlugin" \
 	"floater mono_demo_floater shown" \
-	"Registering control:test_slider,type:slider" \
+	"Registering control:test_slider,type:slider" "!Registering control:test_slider" \
 	"Registering control:test_mono_control,type:button" \
 	"Registering control:test_control_value,type:line_editor" \
 	"floater mono_demo_floater closed" "floater mono_demo_floater shown" "!Registering control" \
 	"!Hello world" "!Exception"
+rm -rf "$PLUGINS"
+unset PLUGINS
 
 check "slider" "$SHOWN
 set test_slider 0.5" \

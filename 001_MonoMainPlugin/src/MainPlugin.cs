@@ -60,10 +60,10 @@ namespace MonoMainPlugin
 					Assembly asm = Assembly.LoadFrom(path);
 					Type[] types = asm.GetExportedTypes();
 					foreach(Type type in types ) {
-						// Every exported type assignable to IMonoPlugin is instantiated, so one
-						// DLL can yield several plugins. Each needs a public parameterless
+						// Every exported concrete type assignable to IMonoPlugin is instantiated,
+						// so one DLL can yield several plugins. Each needs a public parameterless
 						// constructor.
-						if( typeof(IMonoPlugin).IsAssignableFrom(type) ) {
+						if( typeof(IMonoPlugin).IsAssignableFrom(type) && !type.IsAbstract ) {
 							IMonoPlugin instance = (IMonoPlugin)Activator.CreateInstance(type);
 							BasicWrapper.DebugOutput("Loading plugin:" + instance.GetName() );
 							try {
@@ -134,20 +134,16 @@ namespace MonoMainPlugin
 				if( !mRegisteredControls.ContainsKey(id) ) {
 					MonoControl control = new MonoControl(id, name, type, this);
 					mRegisteredControls.Add(id, control);
-					// OnAddControl is static and multicast, so every subscriber fires once per
-					// registered plugin. With two plugins each handler sees the control twice.
-					// With none, no one is notified.
-					foreach( KeyValuePair<string, IMonoPlugin> entry in mRegisteredPlugins ) {
-						try {
-							if( OnAddControl != null ) {
-								OnAddControl(control);
-							}
+					// OnAddControl is static and multicast, so one call notifies every subscriber
+					// once, however many plugins are registered.
+					try {
+						if( OnAddControl != null ) {
+							OnAddControl(control);
 						}
-						catch (Exception e ) {
-							BasicWrapper.DebugOutput("Exception in AddControl()," +
-								"plugin:" + entry.Value.GetName() + "," + e.Message + "," + e.Source +
-								", control id:" + id );
-						}
+					}
+					catch (Exception e ) {
+						BasicWrapper.DebugOutput("Exception in AddControl()," +
+							e.Message + "," + e.Source + ", control id:" + id );
 					}
 				}
 			}
