@@ -3,9 +3,9 @@
 all: build/viewer build/plugins/floater_mono_demo.xml
 
 dlls:
-	dotnet build 002_TestPlugin/TestPlugin.csproj -c Release -nologo -v quiet
+	dotnet build TestPlugin/TestPlugin.csproj -c Release -nologo -v quiet
 
-build/plugins/floater_mono_demo.xml: 002_TestPlugin/floater_mono_demo.xml dlls
+build/plugins/floater_mono_demo.xml: TestPlugin/floater_mono_demo.xml dlls
 	cp $< $@
 
 build/viewer: stubs/viewer/viewer.cpp
