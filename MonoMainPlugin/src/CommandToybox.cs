@@ -54,9 +54,7 @@ namespace MonoMainPlugin {
 		public void AddCommandButton(string name, string icon, string tooltip_ref, string label_ref, CommandClientHandler handler) {
 			// A fresh random command name per button means two buttons never share a handler list,
 			// even when they have the same display name.
-			UUID rand_uuid = UUID.Random();
-			
-			string uuid_name = "MonoCommand." + rand_uuid.ToString();
+			string uuid_name = "MonoCommand." + UUID.Random().ToString();
 
 			AddCommand(uuid_name, handler);
 

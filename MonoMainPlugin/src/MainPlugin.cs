@@ -355,8 +355,7 @@ namespace MonoMainPlugin
 				return OSDParser.DeserializeLLSDBinary(UIWrapper.GetControlValue(mID));
 			}
 			set {
-				byte[] data = OSDParser.SerializeLLSDBinary(value);
-				UIWrapper.SetControlValue(mID,data);
+				UIWrapper.SetControlValue(mID, OSDParser.SerializeLLSDBinary(value));
 			}
 		}
 		/// <summary>

@@ -23,11 +23,10 @@ namespace TestPlugin
         {
             if(control.mID == "772f03e5-4596-4cc9-be6a-4b7e7c489f4b")
             {
-                MonoControl.ControlCallback handler;
                 // The handler is bound to the control created in the constructor, before the field
                 // is replaced on the next line; swapping these two lines would bind it to the
                 // incoming control instead.
-                handler = new MonoControl.ControlCallback(mTestSlider.OnControlCallback);
+                MonoControl.ControlCallback handler = new MonoControl.ControlCallback(mTestSlider.OnControlCallback);
 
                 // From here on mTestSlider is the registered control, not the placeholder that
                 // Init subscribed to.
@@ -115,8 +114,7 @@ namespace TestPlugin
             if (name == "Mono.DemoSetValue")
             {
                 // The control's value is replaced with a real 10.0 as an OSD.
-                OSD l_test_osd = OSD.FromReal(10.0);
-                mTestFloater.mTestSlider.mValue = l_test_osd;
+                mTestFloater.mTestSlider.mValue = OSD.FromReal(10.0);
                 
             }
             if (name == "Mono.DemoGetValue")
@@ -263,8 +261,7 @@ namespace TestPlugin
 
                 // Serialise now; the same packet object is reused below with a new message, and
                 // these bytes keep the first text.
-                byte[] l_test_bytes = l_new_packet.ToBytes();
-                BasicWrapper.QueueMonoMessage(l_test_bytes, false);
+                BasicWrapper.QueueMonoMessage(l_new_packet.ToBytes(), false);
 
                 l_new_packet.ChatData.Message = Encoding.UTF8.GetBytes("...and another one");
                 BasicWrapper.QueueMonoMessage(l_new_packet.ToBytes(), false);
